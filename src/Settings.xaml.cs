@@ -1,12 +1,10 @@
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Media.Animation;
 using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Devices;
 using Microsoft.Xna.Framework.Media;
-using Microsoft.Devices.Sensors;
 using Microsoft.Xna.Framework;
 using System.Windows.Threading;
 using GalaSoft.MvvmLight.Messaging;

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Timelapse2.Helpers;
 using GalaSoft.MvvmLight.Messaging;
 using Timelapse2.Messages;
-using Timelapse2.Resources;
 using System.IO.IsolatedStorage;
 using Timelapse2.ViewModel;
 

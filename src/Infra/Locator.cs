@@ -11,13 +11,13 @@ namespace Timelapse2.Infra
 	/// </summary>
 	public class Locator
 	{
-		private static Settings settings;
-		public static Settings Settings
+		private static Model.Settings settings;
+		public static Model.Settings Settings
 		{
 			get
 			{
                 if (settings == null)
-                    settings = new Settings();
+                    settings = new Model.Settings();
                 
                 return settings;
 			}

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Resources;
-using System.Windows.Media.Effects;
 using System.IO.IsolatedStorage;
 using Gif.Components;
 using GalaSoft.MvvmLight.Command;

@@ -14,7 +14,6 @@ using Timelapse2.Helpers;
 using Timelapse2.Infra;
 using Timelapse2.Messages;
 using Timelapse2.Model;
-using Timelapse2.Views;
 using System.Windows.Media.Imaging;
 
 namespace Timelapse2.ViewModel

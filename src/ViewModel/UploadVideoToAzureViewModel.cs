@@ -13,7 +13,6 @@ using Timelapse2.Helpers;
 using GalaSoft.MvvmLight.Command;
 using System.Windows.Input;
 using System.Runtime.Serialization.Json;
-using System.ServiceModel.Syndication;
 using System.Windows;
 
 namespace Timelapse2.ViewModel

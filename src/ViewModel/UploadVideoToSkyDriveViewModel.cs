@@ -45,7 +45,7 @@ namespace Timelapse2.ViewModel
             // attachment.
             SendErrorReport = new RelayCommand(() => Dispatcher(() =>
             {
-                Utilities.SubmitErrorReport(content: "Hi, I encountered this error while uploading my timelapse to SkyDrive.", attachmentContent: UploadingErrorMessage);
+                Utilities.SubmitErrorReport(errorType: "Hi, I encountered this error while uploading my timelapse to SkyDrive.", errorMessage: UploadingErrorMessage);
             }));
 
             // Default name from today's date without zero padding, e.g. 2012, 3 and 7 give "My

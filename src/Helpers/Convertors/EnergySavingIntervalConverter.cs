@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Data;
 using Microsoft.Phone.Controls;
 using Timelapse2.Helpers;
-using Timelapse2.Resources;
 
 namespace Timelapse2.Helpers.Convertors
 {
