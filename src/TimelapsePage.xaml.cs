@@ -35,7 +35,7 @@ namespace Timelapse2
 			Messenger.Default.Register<UnexpectedErrorMessage>(this, ShowNotification);
 			Messenger.Default.Register<ToggleProgressIndicatorMessage>(this, ToggleProgressIndicator);
 
-			SystemTray.IsVisible = true;
+			SystemTray.IsVisible = ShowTray;
 		}
 
 		private void ToggleProgressIndicator(ToggleProgressIndicatorMessage message)

@@ -213,9 +213,14 @@ namespace System.Windows.Controls
         {
             foreach (var item in CurrentItems)
             {
-                if (ItemTemplate == null || item is UIElement)
+                if (item is UIElement)
                 {
                     yield return item;
+                    continue;
+                }
+                if (ItemTemplate == null)
+                {
+                    yield return new TextBlock { Text = item.ToString(), Parent = this };
                     continue;
                 }
                 var view = ItemTemplate.LoadContent() as FrameworkElement;

@@ -196,7 +196,7 @@ namespace System.Windows.Markup
                 throw new InvalidOperationException(target.GetType().Name + " takes no content");
             var property = target.GetType().GetProperty(attribute.Name);
             var current = property.GetValue(target);
-            if (current is IList && !property.CanWrite)
+            if (current is IList && typeof(IList).IsAssignableFrom(property.PropertyType))
                 ((IList)current).Add(child);
             else
                 property.SetValue(target, child);
