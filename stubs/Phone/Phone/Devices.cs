@@ -108,9 +108,23 @@ namespace Microsoft.Devices
             });
         }
 
+        /// <summary>
+        /// Focusing and capturing take half a second of the phone's clock, then finish on another thread.
+        /// </summary>
+        static void Later(Action action)
+        {
+            var timer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromSeconds(0.5) };
+            timer.Tick += (s, e) =>
+            {
+                timer.Stop();
+                Background(action);
+            };
+            timer.Start();
+        }
+
         public void Focus()
         {
-            Background(() =>
+            Later(() =>
             {
                 if (AutoFocusCompleted != null && !disposed)
                     AutoFocusCompleted(this, new CameraOperationCompletedEventArgs(true, null));
@@ -130,7 +144,7 @@ namespace Microsoft.Devices
         {
             var shot = shots++;
             var size = Resolution;
-            Background(() =>
+            Later(() =>
             {
                 var frames = Frames;
                 Image<Rgba32> image;
