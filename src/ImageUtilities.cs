@@ -76,9 +76,9 @@ namespace Timelapse2
                     }
 
             var memoryStream = new MemoryStream();
-            // Quality 100; the returned stream is rewound, ready to read like the unrotated one.
+            // Quality 100; the returned stream is left positioned at its end, so callers must
+            // rewind before reading.
             result.SaveJpeg(memoryStream, result.PixelWidth, result.PixelHeight, 0, 100);
-            memoryStream.Position = 0;
 
             return memoryStream;
         }

@@ -53,7 +53,17 @@ namespace Host
             {
                 if (command.Trim().Length == 0)
                     continue;
-                dispatcher.Run(() => Execute(command.Trim()));
+                dispatcher.Run(() =>
+                {
+                    try
+                    {
+                        Execute(command.Trim());
+                    }
+                    catch (CommandException ex)
+                    {
+                        Console.WriteLine(ex.Message);
+                    }
+                });
                 dispatcher.Settle();
             }
             Close();
@@ -138,8 +148,7 @@ namespace Host
                     Close();
                     break;
                 default:
-                    Console.WriteLine("Unknown command: " + line);
-                    break;
+                    throw new CommandException("Unknown command: " + line);
             }
         }
 
@@ -158,7 +167,7 @@ namespace Host
         {
             var found = Walk(root).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
             if (found == null)
-                throw new ArgumentException("No element named " + name);
+                throw new CommandException("No element named " + name);
             return found;
         }
 
@@ -245,6 +254,13 @@ namespace Host
             if (element.Margin != new Thickness())
                 parts.Add("margin=" + element.Margin.Left + "," + element.Margin.Top);
             return string.Join(" ", parts);
+        }
+    }
+
+    class CommandException : Exception
+    {
+        public CommandException(string message) : base(message)
+        {
         }
     }
 }

@@ -122,7 +122,20 @@ namespace Microsoft.Phone.Shell
     {
         public bool IsIndeterminate { get; set; }
         public bool IsVisible { get; set; }
-        public string Text { get; set; }
+
+        /// <summary>
+        /// Shown text prints a line as it happens.
+        /// </summary>
+        public string Text
+        {
+            get { return Get<string>(); }
+            set
+            {
+                Set(value);
+                if (IsVisible && !string.IsNullOrEmpty(value))
+                    PhoneDevice.Print("Progress: " + value);
+            }
+        }
     }
 
     public static class SystemTray

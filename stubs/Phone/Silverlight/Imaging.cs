@@ -22,8 +22,13 @@ namespace System.Windows.Media.Imaging
         public int PixelHeight { get; protected set; }
         internal int[] Data = new int[0];
 
+        /// <summary>
+        /// Decodes the stream's whole content, wherever its position stands.
+        /// </summary>
         public void SetSource(Stream streamSource)
         {
+            if (streamSource.CanSeek)
+                streamSource.Position = 0;
             using (var image = SixLabors.ImageSharp.Image.Load<Rgba32>(streamSource))
                 FromImage(image);
         }

@@ -294,6 +294,8 @@ namespace System.Windows.Markup
                 return new System.Windows.Media.Animation.Duration(TimeSpan.Parse(text, CultureInfo.InvariantCulture));
             if (typeof(ImageSource).IsAssignableFrom(type))
                 return new System.Windows.Media.Imaging.BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
+            if (type == typeof(Type))
+                return ResolveType(XName.Get(text, "http://schemas.microsoft.com/winfx/2006/xaml/presentation"));
             if (type == typeof(Uri))
                 return new Uri(text, UriKind.RelativeOrAbsolute);
             var numbers = text.Split(',', ' ').Where(s => s.Length > 0).Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray;
