@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Imaging;
@@ -32,6 +33,10 @@ namespace Host
             if (options.ContainsKey("--camera"))
                 PhoneDevice.CameraFolder = Path.GetFullPath(options["--camera"]);
             Directory.SetCurrentDirectory(AppContext.BaseDirectory);
+            var services = new Services.LoopbackServices(Path.Combine(Path.GetDirectoryName(PhoneDevice.StoreFolder), "Server"), options.ContainsKey("--uploads-off") ? options["--uploads-off"] : null);
+            services.Answered += Deployment.Current.Dispatcher.KeepBusy;
+            foreach (var prefix in new[] { "https://share.example", "https://photo-storage.example", "https://api-ssl.bitly.com", "https://apis.live.net" })
+                WebRequest.RegisterPrefix(prefix, new Loopback(services.Address));
             PhoneDevice.Input = () =>
             {
                 var line = Console.ReadLine();
@@ -254,6 +259,25 @@ namespace Host
             if (element.Margin != new Thickness())
                 parts.Add("margin=" + element.Margin.Left + "," + element.Margin.Top);
             return string.Join(" ", parts);
+        }
+    }
+
+    /// <summary>
+    /// Sends the app's requests for its servers' addresses to the loopback services instead.
+    /// </summary>
+    class Loopback : IWebRequestCreate
+    {
+        readonly Uri services;
+
+        public Loopback(Uri services)
+        {
+            this.services = services;
+        }
+
+        public WebRequest Create(Uri uri)
+        {
+            Deployment.Current.Dispatcher.KeepBusy();
+            return WebRequest.CreateDefault(new Uri(services, uri.PathAndQuery));
         }
     }
 

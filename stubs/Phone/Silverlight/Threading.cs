@@ -18,6 +18,7 @@ namespace System.Windows.Threading
         internal readonly List<DispatcherTimer> Timers = new List<DispatcherTimer>();
         internal TimeSpan Now;
         internal int Outstanding;
+        long busyUntil;
         Thread uiThread;
 
         public bool CheckAccess()
@@ -70,6 +71,19 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
+        /// Network work that no operation counts: the host waits a little after each request and answer.
+        /// </summary>
+        internal void KeepBusy()
+        {
+            Interlocked.Exchange(ref busyUntil, DateTime.UtcNow.AddMilliseconds(300).Ticks);
+        }
+
+        bool Busy
+        {
+            get { return Volatile.Read(ref Outstanding) > 0 || DateTime.UtcNow.Ticks < Interlocked.Read(ref busyUntil); }
+        }
+
+        /// <summary>
         /// Runs what is queued until nothing is queued and no background operation is under way.
         /// </summary>
         internal void Settle()
@@ -85,9 +99,9 @@ namespace System.Windows.Threading
                     Run(a);
                     quiet = 0;
                 }
-                else if (!signal.Wait(Volatile.Read(ref Outstanding) > 0 ? 50 : 20))
+                else if (!signal.Wait(Busy ? 50 : 20))
                 {
-                    quiet = Volatile.Read(ref Outstanding) > 0 ? 0 : quiet + 1;
+                    quiet = Busy ? 0 : quiet + 1;
                 }
             }
         }
