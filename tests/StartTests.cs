@@ -6,11 +6,12 @@ public class StartTests
     public void FirstStartCreatesTheDatabaseAndShowsTheEmptyMainPage()
     {
         using var phone = new Phone();
-        var output = phone.Launch("show;switch;back");
+        var output = phone.Launch("show;switch;appbar feedback;back");
 
         Assert.Contains("Navigated: /MainPage.xaml", output);
         Assert.Contains("TextBlock EmptyList \"No timelapse yet.", output);
         Assert.Contains("Deactivated\nActivated", output);
+        Assert.Contains("EmailComposeTask: To=feedback@timelapse-maker.example; Subject=Timelapse 2.0.0.0 - Feedback", output);
         Assert.EndsWith("Closed\n", output);
         Assert.Equal(1, (int)phone.Database["Version"]!);
     }

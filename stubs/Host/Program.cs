@@ -121,7 +121,10 @@ namespace Host
                     break;
                 case "appbar":
                     var bar = page.ApplicationBar;
-                    bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).First(b => b.Text == rest).RaiseClick();
+                    var item = bar == null ? null : bar.Buttons.Cast<ApplicationBarMenuItem>().Concat(bar.MenuItems.Cast<ApplicationBarMenuItem>()).FirstOrDefault(b => b.Text == rest);
+                    if (item == null)
+                        throw new CommandException("No application bar item " + rest);
+                    item.RaiseClick();
                     break;
                 case "back":
                     if (Frame.CanGoBack)

@@ -137,7 +137,11 @@ namespace System.Windows.Markup
             var value = Value(attribute.Value, property == null ? typeof(object) : property.PropertyType, context);
             var binding = value as Binding;
             if (binding != null && target is DependencyObject)
+            {
                 ((DependencyObject)target).Bindings[name.LocalName] = binding;
+                if (name.LocalName == "DataContext")
+                    binding.Evaluate((DependencyObject)target, name.LocalName, typeof(object));
+            }
             else if (property != null && property.CanWrite)
                 property.SetValue(target, value);
             else if (target is DependencyObject)
