@@ -179,7 +179,6 @@ namespace Microsoft.Phone.Controls
                 catch (Exception ex)
                 {
                     var args = new NavigationFailedEventArgs(source, ex is System.Reflection.TargetInvocationException ? ex.InnerException : ex);
-                    if (Environment.GetEnvironmentVariable("PHONE_DEBUG") != null) Console.WriteLine(args.Exception);
                     if (NavigationFailed != null)
                         NavigationFailed(this, args);
                     if (!args.Handled)

@@ -61,7 +61,6 @@ namespace System.Windows.Threading
             {
                 if (ex is Reflection.TargetInvocationException && ex.InnerException != null)
                     ex = ex.InnerException;
-                if (Environment.GetEnvironmentVariable("PHONE_DEBUG") != null) Console.WriteLine(ex);
                 if (Application.Current == null || !Application.Current.RaiseUnhandledException(ex))
                 {
                     PhoneDevice.Print("Unhandled exception: " + ex);
