@@ -183,8 +183,6 @@ namespace Host
         {
             if (element is Panel)
                 return ((Panel)element).Children;
-            if (element is Border)
-                return new object[] { ((Border)element).Child };
             if (element is UserControl)
                 return new object[] { ((UserControl)element).Content };
             if (element is ContentControl && ((ContentControl)element).Content is UIElement)

@@ -28,7 +28,6 @@ namespace System.Data.Linq.Mapping
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class TableAttribute : Attribute
     {
-        public string Name { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
@@ -54,19 +53,11 @@ namespace System.Data.Linq.Mapping
 
 namespace System.Data.Linq
 {
+    /// <summary>
+    /// A row version; the stand-in keeps no versions.
+    /// </summary>
     public sealed class Binary
     {
-        readonly byte[] bytes;
-
-        public Binary(byte[] value)
-        {
-            bytes = value;
-        }
-
-        public byte[] ToArray()
-        {
-            return (byte[])bytes.Clone();
-        }
     }
 
     public struct EntityRef<TEntity> where TEntity : class
@@ -85,11 +76,7 @@ namespace System.Data.Linq
         }
     }
 
-    public interface ITable
-    {
-    }
-
-    public sealed class Table<TEntity> : ITable, IEnumerable<TEntity> where TEntity : class
+    public sealed class Table<TEntity> : IEnumerable<TEntity> where TEntity : class
     {
         readonly DataContext context;
 

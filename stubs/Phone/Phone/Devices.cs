@@ -203,10 +203,6 @@ namespace Microsoft.Devices
         {
             PhoneDevice.Print("Vibrate: " + duration.TotalMilliseconds + " ms");
         }
-
-        public void Stop()
-        {
-        }
     }
 }
 

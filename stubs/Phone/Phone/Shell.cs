@@ -88,8 +88,6 @@ namespace Microsoft.Phone.Shell
         }
 
         public bool IsVisible { get; set; }
-        public bool IsMenuEnabled { get; set; }
-        public double Opacity { get; set; }
         public IList Buttons { get; private set; }
         public IList MenuItems { get; private set; }
     }

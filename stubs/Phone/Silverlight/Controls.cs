@@ -19,8 +19,6 @@ namespace System.Windows.Controls
     public class Control : FrameworkElement
     {
         public bool IsEnabled { get { return Get(true); } set { Set(value); } }
-        public Brush Foreground { get { return Get<Brush>(); } set { Set(value); } }
-        public Brush Background { get { return Get<Brush>(); } set { Set(value); } }
     }
 
     /// <summary>
@@ -65,26 +63,6 @@ namespace System.Windows.Controls
         public Orientation Orientation { get { return Get<Orientation>(); } set { Set(value); } }
     }
 
-    public class Canvas : Panel
-    {
-    }
-
-    [ContentProperty("Child")]
-    public class Border : FrameworkElement
-    {
-        public UIElement Child
-        {
-            get { return Get<UIElement>(); }
-            set { Adopt(value); Set(value); }
-        }
-
-        void Adopt(UIElement child)
-        {
-            if (child is FrameworkElement)
-                ((FrameworkElement)child).Parent = this;
-        }
-    }
-
     [ContentProperty("Content")]
     public class ContentControl : Control
     {
@@ -123,10 +101,6 @@ namespace System.Windows.Controls
         }
     }
 
-    public class ScrollViewer : ContentControl
-    {
-    }
-
     public class Button : ContentControl
     {
         public event RoutedEventHandler Click;
@@ -145,10 +119,6 @@ namespace System.Windows.Controls
             if (command != null && command.CanExecute(CommandParameter))
                 command.Execute(CommandParameter);
         }
-    }
-
-    public class HyperlinkButton : Button
-    {
     }
 
     public class TextBlock : FrameworkElement
@@ -170,7 +140,6 @@ namespace System.Windows.Controls
     public class ProgressBar : Control
     {
         public double Value { get { return Get<double>(); } set { Set(value); } }
-        public double Minimum { get { return Get<double>(); } set { Set(value); } }
         public double Maximum { get { return Get(100.0); } set { Set(value); } }
         public bool IsIndeterminate { get { return Get<bool>(); } set { Set(value); } }
     }
@@ -284,10 +253,6 @@ namespace System.Windows.Shapes
     }
 
     public class Rectangle : Shape
-    {
-    }
-
-    public class Ellipse : Shape
     {
     }
 }

@@ -111,10 +111,6 @@ namespace System.Windows
         Collapsed
     }
 
-    public enum HorizontalAlignment { Left, Center, Right, Stretch }
-
-    public enum VerticalAlignment { Top, Center, Bottom, Stretch }
-
     public enum TextWrapping { Wrap = 1, NoWrap }
 
     public struct Thickness
@@ -209,7 +205,6 @@ namespace System.Windows
     {
         public Visibility Visibility { get { return Get<Visibility>(); } set { Set(value); } }
         public double Opacity { get { return Get(1.0); } set { Set(value); } }
-        public System.Windows.Media.Transform RenderTransform { get { return Get<System.Windows.Media.Transform>(); } set { Set(value); } }
     }
 
     public class FrameworkElement : UIElement
@@ -223,7 +218,6 @@ namespace System.Windows
         public double Width { get { return Get(double.NaN); } set { Set(value); } }
         public double Height { get { return Get(double.NaN); } set { Set(value); } }
         public Thickness Margin { get { return Get<Thickness>(); } set { Set(value); } }
-        public Style Style { get { return Get<Style>(); } set { Set(value); } }
 
         public ResourceDictionary Resources
         {
@@ -256,11 +250,6 @@ namespace System.Windows
                     return found;
             }
             return null;
-        }
-
-        public void SetBinding(DependencyProperty dp, Binding binding)
-        {
-            Bindings[dp.Name] = binding;
         }
 
         internal void RaiseLoaded()
@@ -404,11 +393,8 @@ namespace System.Windows
 
     public static class Clipboard
     {
-        internal static string Text;
-
         public static void SetText(string text)
         {
-            Text = text;
             PhoneDevice.Print("Clipboard: " + text);
         }
     }

@@ -33,11 +33,6 @@ namespace System.Windows.Threading
             return new DispatcherOperation();
         }
 
-        public DispatcherOperation BeginInvoke(Delegate d, params object[] args)
-        {
-            return BeginInvoke(() => d.DynamicInvoke(args));
-        }
-
         /// <summary>
         /// Makes the calling thread the UI thread, with a synchronization context that brings completions back to it.
         /// </summary>
