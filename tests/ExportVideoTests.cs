@@ -16,7 +16,7 @@ public class ExportVideoTests
 
         var output = phone.Launch(ToExport + ";select SizePicker 2;show;tap StartButton;show;back;tap ExportButton;show");
 
-        var shows = output.Split("> show").Skip(1).ToArray();
+        var shows = Phone.Shows(output);
         Assert.Contains("Button FullVersionButton \"get full version\"", shows[0]);
         Assert.Contains("*TextBlock \"240x180\"", shows[1]);
         Assert.Contains("TextBlock EstimatedFileSize \"0.1Mb to 0.1Mb\"", shows[1]);

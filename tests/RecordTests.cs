@@ -52,7 +52,7 @@ public class RecordTests
 
         var output = phone.Launch("appbar new;tap viewfinderContainer;wait 29;show;wait 2;show;tap viewfinderContainer;show;flick viewfinderContainer 90;show;flick viewfinderContainer 270;show");
 
-        var shows = output.Split("> show").Skip(1).ToArray();
+        var shows = Phone.Shows(output);
         Assert.DoesNotContain("EnergySavingOverlay", shows[0]);
         Assert.Contains("EnergySavingOverlay", shows[1]);
         Assert.DoesNotContain("EnergySavingOverlay", shows[2]);

@@ -11,7 +11,7 @@ public class SettingsTests
 
         var recording = phone.Launch("appbar new;show;tap viewfinderContainer;wait 5.7;show;wait 1;wait 24;show;tap viewfinderContainer;wait 2", camera);
 
-        var shows = settings.Split("> show").Skip(1).ToArray();
+        var shows = Phone.Shows(settings);
         Assert.Contains("ListPicker ResolutionPicker [*TextBlock \"640x480\", TextBlock \"1280x960\", TextBlock \"2048x1536\"]", shows[0]);
         Assert.Contains("ListPicker ResolutionPicker [TextBlock \"640x480\", *TextBlock \"1280x960\", TextBlock \"2048x1536\"]", shows[1]);
         Assert.Contains("ListPicker FocusPicker [TextBlock \"before first shot\", *TextBlock \"before every shot\"]", shows[1]);
@@ -19,7 +19,7 @@ public class SettingsTests
         Assert.Contains("*TextBlock \"after 30 seconds\"", shows[1]);
         Assert.Contains("TimeSpanPicker IntervalPicker 00:00:05", recording);
         Assert.Contains("Rectangle FocusBracket margin=268,188\n  TextBlock Status \"Saving photo #1\"", recording);
-        Assert.Contains("EnergySavingOverlay", recording.Split("> show").Last());
+        Assert.Contains("EnergySavingOverlay", Phone.Shows(recording).Last());
         using var original = phone.Picture("1/1_o.jpg");
         Assert.Equal((1280, 960), (original.Width, original.Height));
     }
