@@ -8,11 +8,12 @@ public class RecordTests
         using var phone = new Phone();
         var camera = phone.CameraFrames();
 
-        var first = phone.Launch("appbar new;show;set IntervalPicker 00:00:02;tap viewfinderContainer 100 100;show;wait 1;wait 2;wait 2;show;tap viewfinderContainer;wait 1;show;back", camera);
+        var first = phone.Launch("appbar new;show;set IntervalPicker 00:00:02;tap viewfinderContainer 100 100;show;wait 2;show;wait 3;show;tap viewfinderContainer;wait 1;show;back", camera);
         var second = phone.Launch("appbar new;set IntervalPicker 00:00:02;shutter;show;wait 3;tap viewfinderContainer;back;show", camera);
 
         Assert.Contains("TimeSpanPicker IntervalPicker 00:00:15", first);
         Assert.Contains("Rectangle FocusBracket margin=48,48\n  TextBlock Status \"Focusing\"", first);
+        Assert.Contains("TextBlock CountDown \"00:00:01\"", first);
         Assert.Contains("TextBlock Status \"Saving photo #2\"", first);
         Assert.Contains("TextBlock Status \" \"", first);
         Assert.Contains("Rectangle FocusBracket margin=268,188", second);

@@ -106,18 +106,23 @@ namespace Host
                     break;
                 case "flick":
                     var target = Find(page, parts[0]);
-                    GestureService.GetGestureListener(target).RaiseFlick(target, new FlickGestureEventArgs(double.Parse(parts[1], CultureInfo.InvariantCulture), (page.Orientation & PageOrientation.Landscape) != 0));
+                    Listener(target).RaiseFlick(target, new FlickGestureEventArgs(double.Parse(parts[1], CultureInfo.InvariantCulture), (page.Orientation & PageOrientation.Landscape) != 0));
                     break;
                 case "select":
-                    ((Selector)Find(page, parts[0])).SelectedIndex = int.Parse(parts[1]);
+                    var list = Find(page, parts[0]) as Selector;
+                    if (list == null)
+                        throw new CommandException(parts[0] + " is no list");
+                    list.SelectedIndex = int.Parse(parts[1]);
                     break;
                 case "set":
                     var element = Find(page, parts[0]);
                     var value = rest.Substring(parts[0].Length).Trim();
                     if (element is TimeSpanPicker)
                         ((TimeSpanPicker)element).Value = TimeSpan.Parse(value, CultureInfo.InvariantCulture);
-                    else
+                    else if (element is TextBox)
                         ((TextBox)element).Text = value;
+                    else
+                        throw new CommandException(parts[0] + " takes no text");
                     break;
                 case "appbar":
                     var bar = page.ApplicationBar;
@@ -142,6 +147,8 @@ namespace Host
                     Deployment.Current.Dispatcher.Advance(TimeSpan.FromSeconds(double.Parse(rest, CultureInfo.InvariantCulture)));
                     break;
                 case "toast":
+                    if (ToastPrompt.Last == null)
+                        throw new CommandException("No toast is shown");
                     ToastPrompt.Last.RaiseTap();
                     break;
                 case "switch":
@@ -168,9 +175,20 @@ namespace Host
                 return;
             }
             var centre = new Point(double.IsNaN(element.Width) ? 0 : element.Width / 2, double.IsNaN(element.Height) ? 0 : element.Height / 2);
-            GestureService.GetGestureListener(element).RaiseTap(element, new GestureEventArgs { Position = point ?? centre });
+            Listener(element).RaiseTap(element, new GestureEventArgs { Position = point ?? centre });
         }
 
+        static GestureListener Listener(FrameworkElement element)
+        {
+            var listener = GestureService.GetGestureListener(element);
+            if (listener == null)
+                throw new CommandException("Nothing listens to gestures on " + element.Name);
+            return listener;
+        }
+
+        /// <summary>
+        /// Finds an element that is shown: it and all its parents visible.
+        /// </summary>
         static FrameworkElement Find(FrameworkElement root, string name)
         {
             var found = Walk(root).OfType<FrameworkElement>().FirstOrDefault(e => e.Name == name);
@@ -192,7 +210,7 @@ namespace Host
 
         static IEnumerable<object> Walk(object element)
         {
-            return element == null ? new object[0] : new[] { element }.Concat(Children(element).SelectMany(Walk));
+            return !(element is UIElement) || ((UIElement)element).Visibility != Visibility.Visible ? new object[0] : new[] { element }.Concat(Children(element).SelectMany(Walk));
         }
 
         static bool Visible(object element)

@@ -1,6 +1,7 @@
 // Stand-ins for the servers the app calls, on one loopback port: the app's share server (its access signature),
 // the blob store it uploads to, bit.ly's shortener and SkyDrive for the Live SDK stand-in. What they are sent is
-// kept in a folder: blobs under pictures/, SkyDrive files under skydrive/, short links in links.txt.
+// kept in a folder: blobs under pictures/, SkyDrive files under skydrive/ with their ids in skydrive.txt, short links in
+// links.txt; a later launch carries on from what the folder holds.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -19,8 +20,8 @@ namespace Services
         readonly string folder;
         readonly string uploadsOff;
         readonly string signature = "?sv=2012-02-12&sig=" + Guid.NewGuid().ToString("N");
-        readonly Dictionary<string, string> shortLinks = new Dictionary<string, string>();
-        int files;
+        readonly Dictionary<string, string> shortLinks;
+        readonly Dictionary<string, string> fileIds;
 
         /// <param name="folder">Where the uploads are kept.</param>
         /// <param name="uploadsOff">When given, the share server answers that uploads are off, with this message.</param>
@@ -28,6 +29,8 @@ namespace Services
         {
             this.folder = folder;
             this.uploadsOff = uploadsOff;
+            shortLinks = Load("links.txt");
+            fileIds = Load("skydrive.txt");
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             Address = new Uri("http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/");
@@ -86,22 +89,12 @@ namespace Services
             }
             else if (request.HttpMethod == "GET" && path == "/v3/shorten" && query["format"] == "txt")
             {
-                var longUrl = query["longUrl"];
-                lock (shortLinks)
-                {
-                    if (!shortLinks.ContainsKey(longUrl))
-                    {
-                        shortLinks[longUrl] = "http://j.mp/" + Convert.ToString(1000 + shortLinks.Count, 16);
-                        Directory.CreateDirectory(folder);
-                        File.AppendAllText(Path.Combine(folder, "links.txt"), shortLinks[longUrl] + " " + longUrl + "\n");
-                    }
-                    Write(response, "text/plain", shortLinks[longUrl]);
-                }
+                Write(response, "text/plain", Number(shortLinks, "links.txt", query["longUrl"], n => "http://j.mp/" + Convert.ToString(1000 + n, 16)));
             }
             else if (request.HttpMethod == "PUT" && path.StartsWith("/v5.0/me/skydrive/files/"))
             {
                 var name = Uri.UnescapeDataString(path.Substring(24));
-                var id = "file." + Interlocked.Increment(ref files);
+                var id = Number(fileIds, "skydrive.txt", name, n => "file." + (n + 1));
                 Save("skydrive", name, request.InputStream);
                 Write(response, "application/json", "{\"id\": \"" + id + "\", \"name\": \"" + name + "\"}");
             }
@@ -114,6 +107,39 @@ namespace Services
             {
                 response.StatusCode = 404;
                 Write(response, "text/plain", "Not found");
+            }
+        }
+
+        /// <summary>
+        /// Reads a list of "number key" lines, keyed by what was numbered.
+        /// </summary>
+        Dictionary<string, string> Load(string list)
+        {
+            var numbers = new Dictionary<string, string>();
+            var path = Path.Combine(folder, list);
+            if (File.Exists(path))
+                foreach (var line in File.ReadAllLines(path))
+                {
+                    var pair = line.Split(new[] { ' ' }, 2);
+                    numbers[pair[1]] = pair[0];
+                }
+            return numbers;
+        }
+
+        /// <summary>
+        /// The number a key has in the list, or the next one, added to the list.
+        /// </summary>
+        string Number(Dictionary<string, string> numbers, string list, string key, Func<int, string> make)
+        {
+            lock (numbers)
+            {
+                if (!numbers.ContainsKey(key))
+                {
+                    numbers[key] = make(numbers.Count);
+                    Directory.CreateDirectory(folder);
+                    File.AppendAllText(Path.Combine(folder, list), numbers[key] + " " + key + "\n");
+                }
+                return numbers[key];
             }
         }
 

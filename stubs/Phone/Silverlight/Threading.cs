@@ -1,5 +1,5 @@
 // Stand-in for Silverlight's System.Windows.Threading: one UI thread with a dispatcher that the host pumps.
-// DispatcherTimer runs on the dispatcher's clock, which moves only when the host waits.
+// DispatcherTimer runs on the dispatcher's clock, which moves only when the host waits, as that time really passes.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
@@ -101,10 +101,11 @@ namespace System.Windows.Threading
         }
 
         /// <summary>
-        /// Moves the clock on, ticking each timer as it comes due.
+        /// Moves the clock on as the time really passes, ticking each timer at its moment in both.
         /// </summary>
         internal void Advance(TimeSpan span)
         {
+            var origin = DateTime.UtcNow - Now;
             var end = Now + span;
             while (true)
             {
@@ -112,11 +113,28 @@ namespace System.Windows.Threading
                 var next = Timers.Where(t => t.IsEnabled).OrderBy(t => t.Due).FirstOrDefault();
                 if (next == null || next.Due > end)
                     break;
+                RunUntil(origin + next.Due);
                 Now = next.Due;
                 next.Due = Now + (next.Interval > TimeSpan.Zero ? next.Interval : TimeSpan.FromMilliseconds(1));
                 Run(next.RaiseTick);
             }
+            RunUntil(origin + end);
             Now = end;
+        }
+
+        void RunUntil(DateTime moment)
+        {
+            Action a;
+            while (DateTime.UtcNow < moment)
+            {
+                if (queue.TryDequeue(out a))
+                {
+                    signal.Wait(0);
+                    Run(a);
+                }
+                else
+                    signal.Wait(TimeSpan.FromTicks(Math.Max(0, (moment - DateTime.UtcNow).Ticks)));
+            }
         }
     }
 
