@@ -210,13 +210,21 @@ namespace Host
 
         static IEnumerable<object> Walk(object element)
         {
-            return !(element is UIElement) || ((UIElement)element).Visibility != Visibility.Visible ? new object[0] : new[] { element }.Concat(Children(element).SelectMany(Walk));
+            return !Shown(element) ? new object[0] : new[] { element }.Concat(Children(element).SelectMany(Walk));
+        }
+
+        /// <summary>
+        /// Laid out, so it can be touched even where its opacity hides it.
+        /// </summary>
+        static bool Shown(object element)
+        {
+            var ui = element as UIElement;
+            return ui != null && ui.Visibility == Visibility.Visible;
         }
 
         static bool Visible(object element)
         {
-            var ui = element as UIElement;
-            return ui != null && ui.Visibility == Visibility.Visible && ui.Opacity > 0;
+            return Shown(element) && ((UIElement)element).Opacity > 0;
         }
 
         static void Show(PhoneApplicationPage page)

@@ -86,11 +86,8 @@ namespace System.Windows.Threading
             var quiet = 0;
             while (quiet < 3 && DateTime.UtcNow < deadline)
             {
-                Action a;
-                if (queue.TryDequeue(out a))
+                if (RunNext())
                 {
-                    signal.Wait(0);
-                    Run(a);
                     quiet = 0;
                 }
                 else if (!signal.Wait(Busy ? 50 : 20))
@@ -124,17 +121,22 @@ namespace System.Windows.Threading
 
         void RunUntil(DateTime moment)
         {
-            Action a;
             while (DateTime.UtcNow < moment)
-            {
-                if (queue.TryDequeue(out a))
-                {
-                    signal.Wait(0);
-                    Run(a);
-                }
-                else
+                if (!RunNext())
                     signal.Wait(TimeSpan.FromTicks(Math.Max(0, (moment - DateTime.UtcNow).Ticks)));
-            }
+        }
+
+        /// <summary>
+        /// Runs the first queued action, if any.
+        /// </summary>
+        bool RunNext()
+        {
+            Action a;
+            if (!queue.TryDequeue(out a))
+                return false;
+            signal.Wait(0);
+            Run(a);
+            return true;
         }
     }
 
