@@ -85,12 +85,13 @@ namespace Timelapse2
         
         /// <summary>
         /// Returns null when the file is missing instead of throwing. The isolated store defaults
-        /// to the application's user store.
+        /// to the application's user store, which is then closed after the call.
         /// </summary>
         public static WriteableBitmap LoadBitmap(string filename, IsolatedStorageFile isoFile = null)
         {
             if (isoFile == null)
-                isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                using (isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    return LoadBitmap(filename, isoFile);
 
             if (!isoFile.FileExists(filename))
                 return null;
@@ -110,7 +111,8 @@ namespace Timelapse2
             MemoryStream ms = null;
 
             if (isoFile == null)
-                isoFile = IsolatedStorageFile.GetUserStoreForApplication();
+                using (isoFile = IsolatedStorageFile.GetUserStoreForApplication())
+                    return ReadFile(filename, isoFile);
 
             if (!isoFile.FileExists(filename))
                 return ms;

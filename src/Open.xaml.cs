@@ -44,8 +44,8 @@ namespace Timelapse2
             ShowControls.Begin();
             Messenger.Default.Send(new Timelapse2.Messages.RefreshOpenedProject.RefreshOpenedProjectPage());
 
-            // Registered on each navigation to this page and never unregistered here, so repeated
-            // visits add further handlers.
+            // Registered on each navigation to this page and unregistered when it is left, so only
+            // the shown page runs its animation.
             Messenger.Default.Register<StartAnimationMessage>(this, m => 
             {
                 if (m.Content == "DeletionCompleted")
@@ -53,6 +53,12 @@ namespace Timelapse2
                     this.DeletionCompleted.Begin();
                 }
             });
+        }
+
+        protected override void OnNavigatedFrom(NavigationEventArgs e)
+        {
+            base.OnNavigatedFrom(e);
+            Messenger.Default.Unregister<StartAnimationMessage>(this);
         }
 
         private void buttonExport_Click(object sender, RoutedEventArgs e)

@@ -15,8 +15,8 @@ namespace Timelapse2
 	{
 		private bool controlsAreShown;
 		/// <summary>
-		/// The constructor sets this to false; OnNavigatedTo sets it to true after the first setup,
-		/// so returning to the page skips re-initialisation.
+		/// The constructor sets this to false; OnNavigatedTo sets it to true after the setup and
+		/// OnNavigatedFrom, which cleans up, sets it to false again, so each arrival sets up anew.
 		/// </summary>
 		private bool IsBackButton = true;
 
@@ -77,9 +77,11 @@ namespace Timelapse2
 
 			// Hide immediatelly
 			HideControls.Begin();
+			controlsAreShown = false;
 
 			// Play controls are hidden on leaving because HideControls takes zero duration.
-			Messenger.Default.Unregister<PlayControlsVisibility>(this);
+			Messenger.Default.Unregister<PlayControlsMessage>(this);
+			IsBackButton = false;
 		}
 
 		private void ThumbnailTap(object sender, Microsoft.Phone.Controls.GestureEventArgs e)

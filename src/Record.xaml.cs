@@ -127,17 +127,18 @@ namespace Timelapse2
 		}
 
 		/// <summary>
-		/// A horizontal flick within 35 degrees of 90 dims the screen and one within 35 degrees of
-		/// 270 wakes it, e.g. an angle of 100 dims and 250 wakes; other flicks do nothing.
+		/// A horizontal flick within 35 degrees of 0 (to the right) dims the screen and one within 35
+		/// degrees of 180 (to the left) wakes it, e.g. an angle of 350 dims and 190 wakes; other
+		/// flicks do nothing.
 		/// </summary>
 		private void ViewFinder_EnableEnergySaving(object sender, FlickGestureEventArgs e)
 		{
-			if (!this.IsEnergySavingModeEnabled && e.Direction == System.Windows.Controls.Orientation.Horizontal && Math.Abs(e.Angle - 90) < 35)
+			if (!this.IsEnergySavingModeEnabled && e.Direction == System.Windows.Controls.Orientation.Horizontal && Math.Abs(Math.IEEERemainder(e.Angle, 360)) < 35)
 			{
 				this.IsEnergySavingModeEnabled = true;
 				Messenger.Default.Send(new RecordTurnOffEnergySavingTimer());
 			}
-			else if (this.IsEnergySavingModeEnabled && e.Direction == System.Windows.Controls.Orientation.Horizontal && Math.Abs(e.Angle - 270) < 35)
+			else if (this.IsEnergySavingModeEnabled && e.Direction == System.Windows.Controls.Orientation.Horizontal && Math.Abs(e.Angle - 180) < 35)
 			{
 				this.IsEnergySavingModeEnabled = false;
 				Messenger.Default.Send(new RecordTurnOffEnergySavingTimer());

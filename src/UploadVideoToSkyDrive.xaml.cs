@@ -31,7 +31,7 @@ namespace Timelapse2
         private void btnSignin_SessionChanged(object sender, LiveConnectSessionChangedEventArgs e)
         {
             // First, check if user has just signed out
-            if (e.Session == null)
+            if (e.Session == null && e.Error == null)
             {
                 return;
             }

@@ -45,11 +45,13 @@ public class ExportVideoTests
         phone.RecordProject(2);
         File.WriteAllText(Path.Combine(phone.Store, "1", "2_t.jpg"), "not a picture");
 
-        var output = phone.Launch(ToExport + ";tap StartButton;show;tap ErrorReportButton");
+        var output = phone.Launch(ToExport + ";tap StartButton;show;tap ErrorReportButton;back;tap ExportButton;tap StartButton;show");
 
         Assert.Contains("StackPanel ErrorExporting", output);
         Assert.Contains("EmailComposeTask: To=feedback@share.example; Subject=Error occured in Timelpse Pro 2.0.0.0; Body=Hi, I encountered this error while exporting my timelapse into animated gif.", output);
         Assert.Matches("ERROR DETAILS: \\| [\\w.]+Exception: ", output);
         Assert.Contains("PHONE DETAILS: | Device Name: ", output);
+        Assert.DoesNotContain("Toast:", output);
+        Assert.Contains("StackPanel ErrorExporting", Phone.Shows(output)[3]);
     }
 }

@@ -34,6 +34,17 @@ public class RecordTests
     }
 
     [Fact]
+    public void AStopWhileFocusingKeepsTheRecordingPaused()
+    {
+        using var phone = new Phone();
+
+        var output = phone.Launch("appbar new;set IntervalPicker 00:00:01;tap viewfinderContainer;tap viewfinderContainer;wait 3;show");
+
+        Assert.Contains("TimeSpanPicker IntervalPicker 00:00:01\n  TextBlock Status \" \"", output);
+        Assert.False(File.Exists(Path.Combine(phone.Store, "1", "1_t.jpg")));
+    }
+
+    [Fact]
     public void LandscapeRightTurnsThePhotosAround()
     {
         using var phone = new Phone();
@@ -51,7 +62,7 @@ public class RecordTests
         Directory.CreateDirectory(phone.Store);
         File.WriteAllText(Path.Combine(phone.Store, "Settings.json"), "{\"EnergySavingThreshold\": {\"Type\": \"System.Int32\", \"Value\": 30}}");
 
-        var output = phone.Launch("appbar new;tap viewfinderContainer;wait 29;show;wait 2;show;tap viewfinderContainer;show;flick viewfinderContainer 90;show;flick viewfinderContainer 270;show");
+        var output = phone.Launch("appbar new;tap viewfinderContainer;wait 29;show;wait 2;show;tap viewfinderContainer;show;flick viewfinderContainer 0;show;flick viewfinderContainer 180;show");
 
         var shows = Phone.Shows(output);
         Assert.DoesNotContain("EnergySavingOverlay", shows[0]);

@@ -107,11 +107,12 @@ namespace Timelapse2.Infra
             try
             {
                 // Any HTTP error status surfaces as an exception here and goes to Failure.
-                WebResponse response = request.EndGetResponse(result);
-                Stream responseStream = response.GetResponseStream();
-
-                StreamReader reader = new StreamReader(responseStream);
-                string responseString = reader.ReadToEnd();
+                using (WebResponse response = request.EndGetResponse(result))
+                using (Stream responseStream = response.GetResponseStream())
+                using (StreamReader reader = new StreamReader(responseStream))
+                {
+                    string responseString = reader.ReadToEnd();
+                }
             }
             catch (Exception ex)
             {

@@ -110,9 +110,12 @@ namespace Timelapse2.Model
                 if (_Thumbnail == null)
                 {
                     _Thumbnail = Photos.FirstOrDefault();
-                    // Raises a change notification from inside a getter, so bindings may read this
-                    // property a second time.
-                    NotifyPropertyChanged("Thumbnail");
+                    // Raises a change notification from inside a getter once a photo is found, so
+                    // bindings read this property a second time and then get the cached photo.
+                    if (_Thumbnail != null)
+                    {
+                        NotifyPropertyChanged("Thumbnail");
+                    }
                 }
 
                 return _Thumbnail;

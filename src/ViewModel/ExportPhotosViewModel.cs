@@ -172,7 +172,7 @@ namespace Timelapse2.ViewModel
 
             worker.DoWork += (sender, args) => {
                 int progress = 0;
-                MediaLibrary library = new MediaLibrary();
+                using MediaLibrary library = new MediaLibrary();
                 BackgroundWorker bw = sender as BackgroundWorker;
 
                 foreach (var photo in Project.Photos)
@@ -180,6 +180,7 @@ namespace Timelapse2.ViewModel
                     // Checked per photo, so a picture already being written still finishes.
                     if (bw.CancellationPending)
                     {
+                        args.Cancel = true;
                         return;
                     }
 
@@ -190,10 +191,11 @@ namespace Timelapse2.ViewModel
                         // Zero-padded sequence, e.g. "timelapse5-0003.jpg" for the fourth saved
                         // frame.
                         string saveFilename = filename + "-" + progress.ToString("D4") + ".jpg";
-                        // Bound properties must change on the UI thread; the lambda captures
-                        // progress by reference, so it may read a later value.
+                        // Bound properties must change on the UI thread; the lambda reads a copy
+                        // of progress, as the loop moves on before it runs.
+                        int current = progress;
                         Deployment.Current.Dispatcher.BeginInvoke(() => {
-                            PhotoCurrent = progress + 1;
+                            PhotoCurrent = current + 1;
                             SavingMessage = "Saving " + saveFilename;
                         });
 
@@ -216,7 +218,8 @@ namespace Timelapse2.ViewModel
                 else
                 {
                     SavingMessage = "We are sorry, something went wrong.";
-                    worker.CancelAsync();
+                    IsError = true;
+                    ((BackgroundWorker)sender).CancelAsync();
                 }
             };
             worker.RunWorkerAsync();

@@ -309,7 +309,8 @@ namespace Timelapse2.ViewModel
 
 		void UpdateProgressInUI()
 		{
-			FrameCurrent = currentPhotoIndex + 1;
+			// Runs after the index has moved past the photo just added.
+			FrameCurrent = currentPhotoIndex;
 			
 			ExportingMessage = String.Format("Exporting frame {0} of {1}", FrameCurrent, FramesTotal);
 
@@ -351,9 +352,9 @@ namespace Timelapse2.ViewModel
 			             			currentImage.SaveJpeg(msJpeg, SelectedSize.Width, SelectedSize.Height, 0, 95);
 			             		}
 
-			             		// The first photo is also saved as export.jpg, at quality 80
+			             		// The first photo added is also saved as export.jpg, at quality 80
 			             		// instead of 95.
-			             		if (currentPhotoIndex == 0)
+			             		if (FrameCurrent == 0)
 			             		{
 			             			// Write export.jpg
 			             			using (var stream = store.OpenFile(Project.ProjectID + "\\export.jpg", FileMode.Create, FileAccess.Write))
@@ -370,8 +371,8 @@ namespace Timelapse2.ViewModel
 			bw.RunWorkerCompleted += (sender, args) =>
 				{
 					// The next photo starts only from the completion handler, so frames reach the
-					// encoder in order and one at a time. An error stops the chain, and gifStream
-					// stays open.
+					// encoder in order and one at a time. An error stops the chain and closes
+					// gifStream.
 					if (args.Error == null)
 					{
 						currentPhotoIndex++;
@@ -380,6 +381,7 @@ namespace Timelapse2.ViewModel
 					}
 					else
 					{
+						gifStream.Dispose();
 						ErrorMessage = args.Error.ToString();
 						Mode = ExportVideoMode.ErrorExporting;
 					}

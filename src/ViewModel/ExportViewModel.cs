@@ -291,7 +291,7 @@ namespace Timelapse2.ViewModel
             worker.DoWork += (sender, args) =>
             {
                 var filecounter = 0;
-                var library = new MediaLibrary();
+                using var library = new MediaLibrary();
 
                 foreach (Photo photo in this.Project.Photos)
                 {
@@ -302,12 +302,12 @@ namespace Timelapse2.ViewModel
                         // "timelapse5-0002.jpg".
                         string photoname = filename + "-" + filecounter.ToString("D4") + ".jpg";
                         // The loop runs on the worker thread, so bound properties are set through
-                        // the UI dispatcher. The queued call reads filecounter when it runs, after
-                        // the increment below may already have happened, so the shown number can
-                        // run ahead of the file being written.
+                        // the UI dispatcher. The queued call reads a copy of filecounter, as the
+                        // increment below may happen before it runs.
+                        var current = filecounter;
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
                         {
-                            PhotoCurrent = filecounter + 1;
+                            PhotoCurrent = current + 1;
 
                             SavingMessage = "Saving " + photoname;
 
@@ -335,6 +335,7 @@ namespace Timelapse2.ViewModel
                 else
                 {
                     SavingMessage = "We are sorry, something went wrong.";
+                    IsError = true;
                     worker.CancelAsync();
                 }
             };

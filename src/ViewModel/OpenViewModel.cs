@@ -119,7 +119,12 @@ namespace Timelapse2.ViewModel
                     // Create new image source for both play (full size) and record previews
                     // (to avoid problems with event handling among them)
                     _image = new BitmapImage();
-                    _image.SetSource(ImageUtilities.ReadFile(firstPhoto.Thumbnail));
+                    // A thumbnail that cannot be read leaves the image empty.
+                    var thumbnail = ImageUtilities.ReadFile(firstPhoto.Thumbnail);
+                    if (thumbnail != null)
+                    {
+                        _image.SetSource(thumbnail);
+                    }
                 }
 
                 return _image;

@@ -58,10 +58,9 @@ namespace Timelapse2.ViewModel
                                                                     break;
                                                                 case PlayAction.Cleanup:
                                                                     // The list is cleared before the worker is
-                                                                    // cancelled. A worker still running can add to the
-                                                                    // list again until it next checks
-                                                                    // CancellationPending, which happens only between
-                                                                    // photos.
+                                                                    // cancelled. A worker still running fills its own
+                                                                    // list, which it hands over only when it was not
+                                                                    // cancelled.
                                                                     buffer.Clear();
                                                                     if (bufferingWorker != null && bufferingWorker.IsBusy)
                                                                     {
@@ -93,10 +92,10 @@ namespace Timelapse2.ViewModel
         /// </summary>
         int CurrentFrame = 0;
         /// <summary>
-        /// Holds the encoded thumbnail streams, not decoded bitmaps. It is filled by PreloadBuffer
-        /// and replaced on each Initialize.
+        /// Holds the encoded thumbnail streams, not decoded bitmaps. It is replaced by the list
+        /// PreloadBuffer fills once that is complete.
         /// </summary>
-        private List<System.IO.MemoryStream> buffer;
+        private List<System.IO.MemoryStream> buffer = new List<System.IO.MemoryStream>();
         private DispatcherTimer timer;
         private BackgroundWorker bufferingWorker;
         public ICommand NextFrameCommand { get; internal set; }
@@ -188,9 +187,10 @@ namespace Timelapse2.ViewModel
             UsageStats.Play();
 
             IsBuffering = true;
-            // The frame resets before buffering starts, so playback after a reload begins at the
-            // start.
+            // The frame and the preloaded count reset before buffering starts, so playback after a
+            // reload begins at the start.
             CurrentFrame = 0;
+            PreloadedFrames = 0;
             bufferingWorker = new BackgroundWorker();
             bufferingWorker.WorkerSupportsCancellation = true;
             bufferingWorker.DoWork += PreloadBuffer;
@@ -285,7 +285,7 @@ namespace Timelapse2.ViewModel
         {
             // The list is built on the worker thread and read on the UI thread only after
             // completion.
-            buffer = new List<System.IO.MemoryStream>();
+            var frames = new List<System.IO.MemoryStream>();
             var worker = (BackgroundWorker)sender;
             foreach (var photo in Project.Photos)
             {
@@ -301,8 +301,12 @@ namespace Timelapse2.ViewModel
                 // shorter than Project.Photos.
                 if (image != null)
                 {
-                    buffer.Add(image);
+                    frames.Add(image);
                 }
+            }
+            if (!worker.CancellationPending)
+            {
+                buffer = frames;
             }
         }
 

@@ -500,7 +500,11 @@ namespace Timelapse2.ViewModel
         private void CameraFocus_Beginning()
         {
             IsFocusBracketVisible = false;
-            StartTimers();
+            // A stop tapped while focusing has already paused the recording.
+            if (State == PageState.Focusing)
+            {
+                StartTimers();
+            }
         }
 
         private void CameraFocus_BeforeEachShot()

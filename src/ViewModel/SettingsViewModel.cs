@@ -119,8 +119,11 @@ namespace Timelapse2.ViewModel
 
                 Messenger.Default.Register<SaveSettingsMessage>(this, (message) =>
                 {
-                    // Needs a loaded list and a valid index; saving while the index is -1 throws.
-                    Locator.Settings.Resolution = this.AvailableResolutions[this.ResolutionSelectedIndex];
+                    // Needs a loaded list and a valid index; otherwise the stored resolution stays.
+                    if (this.AvailableResolutions != null && this.ResolutionSelectedIndex >= 0)
+                    {
+                        Locator.Settings.Resolution = this.AvailableResolutions[this.ResolutionSelectedIndex];
+                    }
                 });
             }
         }
@@ -144,6 +147,7 @@ namespace Timelapse2.ViewModel
                     }
                     else
                     {
+                        (o as PhotoCamera).Dispose();
                         throw new Exception("Camera failed to initialize");
                     }
 

@@ -240,10 +240,14 @@ namespace Timelapse2.ViewModel
         }
 
         /// <summary>
-        /// Keeps the full exception text for the error report the user may send.
+        /// Keeps the full exception text for the error report the user may send, and closes the
+        /// files and the store the upload opened.
         /// </summary>
         void Failed(Exception ex)
         {
+            if (thumb != null) thumb.Dispose();
+            if (file != null) file.Dispose();
+            if (store != null) store.Dispose();
             UploadingErrorMessage = ex.ToString();
             Mode = UploadToAzureMode.Error;
             ProgressIndicator(false,"");

@@ -32,6 +32,7 @@ namespace Timelapse2.ViewModel
         /// </summary>
         public static void Cleanup()
         {
+            ClearMain();
             ClearRecord();
             ClearPlay();
             ClearOpen();

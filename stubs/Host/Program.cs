@@ -106,7 +106,7 @@ namespace Host
                     break;
                 case "flick":
                     var target = Find(page, parts[0]);
-                    Listener(target).RaiseFlick(target, new FlickGestureEventArgs(double.Parse(parts[1], CultureInfo.InvariantCulture), (page.Orientation & PageOrientation.Landscape) != 0));
+                    Listener(target).RaiseFlick(target, new FlickGestureEventArgs(double.Parse(parts[1], CultureInfo.InvariantCulture)));
                     break;
                 case "select":
                     var list = Find(page, parts[0]) as Selector;

@@ -211,7 +211,7 @@ namespace Microsoft.Xna.Framework.Media
     /// <summary>
     /// Saves pictures into the phone's Pictures folder, beside the isolated store.
     /// </summary>
-    public class MediaLibrary
+    public class MediaLibrary : IDisposable
     {
         internal static string Folder
         {
@@ -223,6 +223,10 @@ namespace Microsoft.Xna.Framework.Media
             Directory.CreateDirectory(Folder);
             using (var file = File.Create(Path.Combine(Folder, name)))
                 source.CopyTo(file);
+        }
+
+        public void Dispose()
+        {
         }
     }
 }

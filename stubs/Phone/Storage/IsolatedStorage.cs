@@ -64,9 +64,12 @@ namespace System.IO.IsolatedStorage
         }
     }
 
+    /// <summary>
+    /// Shared as on the phone: a file open for reading can be read again, one open for writing is held alone.
+    /// </summary>
     public class IsolatedStorageFileStream : FileStream
     {
-        internal IsolatedStorageFileStream(string path, FileMode mode, FileAccess access) : base(path, mode, access, FileShare.ReadWrite)
+        internal IsolatedStorageFileStream(string path, FileMode mode, FileAccess access) : base(path, mode, access, access == FileAccess.Read ? FileShare.Read : FileShare.None)
         {
         }
     }

@@ -17,16 +17,15 @@ namespace Microsoft.Phone.Controls
     }
 
     /// <summary>
-    /// The angle is in the phone's own frame, 0 to the right and 90 down the portrait screen; the direction is as the
-    /// page sees it, so that on a landscape page a flick down the long side is horizontal.
+    /// The angle is as the page sees it, 0 to the right and 90 down; the direction follows from it.
     /// </summary>
     public class FlickGestureEventArgs : GestureEventArgs
     {
-        internal FlickGestureEventArgs(double angle, bool landscape)
+        internal FlickGestureEventArgs(double angle)
         {
             Angle = angle;
             var alongWidth = Math.Abs(Math.Cos(angle * Math.PI / 180)) >= Math.Abs(Math.Sin(angle * Math.PI / 180));
-            Direction = alongWidth != landscape ? Orientation.Horizontal : Orientation.Vertical;
+            Direction = alongWidth ? Orientation.Horizontal : Orientation.Vertical;
         }
 
         public double Angle { get; private set; }
