@@ -25,7 +25,7 @@ public class ExportPhotosTests
     {
         using var phone = new Phone();
         phone.Launch("quit");
-        File.WriteAllText(Path.Combine(phone.Store, "Settings.json"), "{\"Resolution\": {\"Type\": \"System.Windows.Size\", \"Value\": {\"Width\": 1280, \"Height\": 960}}}");
+        phone.Settings = "{\"Resolution\": {\"Type\": \"System.Windows.Size\", \"Value\": {\"Width\": 1280, \"Height\": 960}}}";
         phone.RecordProject(1);
         phone.Paid = true;
 

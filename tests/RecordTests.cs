@@ -59,8 +59,7 @@ public class RecordTests
     public void EnergySavingDimsThePreviewAfterItsThresholdUntilATapOrAFlick()
     {
         using var phone = new Phone();
-        Directory.CreateDirectory(phone.Store);
-        File.WriteAllText(Path.Combine(phone.Store, "Settings.json"), "{\"EnergySavingThreshold\": {\"Type\": \"System.Int32\", \"Value\": 30}}");
+        phone.Settings = "{\"EnergySavingThreshold\": {\"Type\": \"System.Int32\", \"Value\": 30}}";
 
         var output = phone.Launch("appbar new;tap viewfinderContainer;wait 29;show;wait 2;show;tap viewfinderContainer;show;flick viewfinderContainer 0;show;flick viewfinderContainer 180;show");
 

@@ -28,13 +28,12 @@ public class SettingsTests
     public void AStoredResolutionTheCameraDoesNotListIsKeptOnLeaving()
     {
         using var phone = new Phone();
-        Directory.CreateDirectory(phone.Store);
-        File.WriteAllText(Path.Combine(phone.Store, "Settings.json"), "{\"Resolution\": {\"Type\": \"System.Windows.Size\", \"Value\": {\"Width\": 800, \"Height\": 600}}}");
+        phone.Settings = "{\"Resolution\": {\"Type\": \"System.Windows.Size\", \"Value\": {\"Width\": 800, \"Height\": 600}}}";
 
         var output = phone.Launch("appbar settings;back;show");
 
         Assert.Contains("Page: /MainPage.xaml", Phone.Shows(output)[0]);
-        Assert.Contains("\"Width\": 800", File.ReadAllText(Path.Combine(phone.Store, "Settings.json")));
+        Assert.Contains("\"Width\": 800", phone.Settings);
     }
 
     [Fact]

@@ -27,7 +27,7 @@ public class StartTests
         Assert.Contains("MarketplaceReviewTask", third);
         Assert.DoesNotContain("MessageBox", phone.Launch("quit"));
 
-        File.WriteAllText(Path.Combine(phone.Store, "Settings.json"), "{\"LaunchNumber\": {\"Type\": \"System.Int32\", \"Value\": 2}}");
+        phone.Settings = "{\"LaunchNumber\": {\"Type\": \"System.Int32\", \"Value\": 2}}";
         var cancelled = phone.Launch("cancel");
         Assert.Contains("MessageBox: If you like this app...", cancelled);
         Assert.DoesNotContain("MarketplaceReviewTask", cancelled);
