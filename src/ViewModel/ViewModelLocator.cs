@@ -36,7 +36,7 @@ namespace Timelapse2.ViewModel
             ClearRecord();
             ClearPlay();
             ClearOpen();
-            ClearExport();
+            ClearExportPhotos();
             ClearSettings();
             ClearUploadVideo();
             ClearExportVideo();
@@ -195,7 +195,7 @@ namespace Timelapse2.ViewModel
             get
             {
                 if (_exportPhotos == null)
-                    CreateExport();
+                    CreateExportPhotos();
 
                 return _exportPhotos;
             }
@@ -209,10 +209,7 @@ namespace Timelapse2.ViewModel
             }
         }
 
-        /// <summary>
-        /// Clears the photo export view model, despite the shorter name.
-        /// </summary>
-        public static void ClearExport()
+        public static void ClearExportPhotos()
         {
             if (_exportPhotos == null)
                 return;
@@ -221,10 +218,7 @@ namespace Timelapse2.ViewModel
             _exportPhotos = null;
         }
 
-        /// <summary>
-        /// Creates the photo export view model; the video export one has its own CreateExportVideo.
-        /// </summary>
-        public static void CreateExport()
+        public static void CreateExportPhotos()
         {
             if (_exportPhotos == null)
                 _exportPhotos = new ExportPhotosViewModel();
