@@ -27,18 +27,18 @@ namespace Timelapse2.ViewModel
 
         private BackgroundWorker worker;
 
-        bool _myProperty;
+        bool _isSaving;
         public bool IsSaving
         {
-            get { return _myProperty; }
+            get { return _isSaving; }
             set
             {
-                if (_myProperty == value)
+                if (_isSaving == value)
                 {
                     return;
                 }
 
-                _myProperty = value;
+                _isSaving = value;
                 RaisePropertyChanged(IsSavingPropertyName);
             }
         }

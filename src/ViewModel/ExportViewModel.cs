@@ -62,7 +62,7 @@ namespace Timelapse2.ViewModel
 
         private Project _project;
         
-        private bool _myProperty = false;
+        private bool _isSaving = false;
 
         private bool _isSaved = false;
         private bool _isError = false;
@@ -133,24 +133,21 @@ namespace Timelapse2.ViewModel
             }
         }
 
-        /// <summary>
-        /// Backed by the field _myProperty.
-        /// </summary>
         public bool IsSaving
         {
             get
             {
-                return _myProperty;
+                return _isSaving;
             }
 
             set
             {
-                if (_myProperty == value)
+                if (_isSaving == value)
                 {
                     return;
                 }
 
-                _myProperty = value;
+                _isSaving = value;
                 RaisePropertyChanged(IsSavingPropertyName);
             }
         }
@@ -280,10 +277,9 @@ namespace Timelapse2.ViewModel
             IsSaving = true;
 
 
-            var filenameRaw = Filename;
             // The name the user typed is sanitised before use, so the shown Filename and the names
             // written can differ.
-            var filename = Utilities.SanitizeFilename(filenameRaw);
+            var filename = Utilities.SanitizeFilename(Filename);
 
             var worker = new BackgroundWorker();
             worker.WorkerSupportsCancellation = true;

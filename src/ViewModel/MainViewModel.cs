@@ -88,7 +88,7 @@ namespace Timelapse2.ViewModel
         /// <summary>
         /// The <see cref="IsProjectListEmpty" /> property's backing field.
         /// </summary>
-        private bool _myProperty;
+        private bool _isProjectListEmpty;
 
         /// <summary>
         /// Sets and gets the IsProjectListEmpty property.
@@ -98,17 +98,17 @@ namespace Timelapse2.ViewModel
         {
             get
             {
-                return _myProperty;
+                return _isProjectListEmpty;
             }
 
             set
             {
-                if (_myProperty == value)
+                if (_isProjectListEmpty == value)
                 {
                     return;
                 }
 
-                _myProperty = value;
+                _isProjectListEmpty = value;
                 RaisePropertyChanged(IsProjectListEmptyPropertyName);
             }
         }
