@@ -76,10 +76,10 @@ namespace Timelapse2.Model
 
         public int EnergySavingThreshold
         {
-            get { return RetrieveSetting(EnergySavingModeKey, 0); }
+            get { return RetrieveSetting(EnergySavingThresholdKey, 0); }
             set
             {
-                IsolatedStorageSettings.ApplicationSettings[EnergySavingModeKey] = value;
+                IsolatedStorageSettings.ApplicationSettings[EnergySavingThresholdKey] = value;
                 IsolatedStorageSettings.ApplicationSettings.Save();
             }
         }
@@ -91,11 +91,7 @@ namespace Timelapse2.Model
         private const string AvailableResolutionsKey = "AvailableResolutions";
         private const string ResolutionKey = "Resolution";
         private const string DefaultIntervalKey = "DefaultInterval";
-        /// <summary>
-        /// The key text differs from the constant's name; stored data depends on the text, so keep
-        /// it as it is.
-        /// </summary>
-        private const string EnergySavingModeKey = "EnergySavingThreshold";
+        private const string EnergySavingThresholdKey = "EnergySavingThreshold";
         
         private static T RetrieveSetting<T>(string settingKey, T defaultValue)
         {

@@ -74,7 +74,7 @@ namespace Timelapse2.ViewModel
             }
         }
 
-        string CurrentFocusBehaviorKey = "CurrentFocusBehavior";
+        string CurrentFocusBehaviorPropertyName = "CurrentFocusBehavior";
         public FocusBehavior CurrentFocusBehavior
         {
             get
@@ -87,9 +87,7 @@ namespace Timelapse2.ViewModel
                     return;
                 
                 Locator.Settings.FocusBehavior = value;
-                // The property change is raised under the "CurrentFocusBehavior" name, matching
-                // the property.
-                RaisePropertyChanged(CurrentFocusBehaviorKey);
+                RaisePropertyChanged(CurrentFocusBehaviorPropertyName);
             }
         }
 
