@@ -42,7 +42,7 @@ namespace Timelapse2
             base.OnNavigatedTo(e);
             // Fades the controls in from opacity 0 on every arrival, including back navigation.
             ShowControls.Begin();
-            Messenger.Default.Send(new Timelapse2.Messages.RefreshOpenedProject.RefreshOpenedProjectPage());
+            Messenger.Default.Send(new RefreshOpenedProject.RefreshOpenedProjectPage());
 
             // Registered on each navigation to this page and unregistered when it is left, so only
             // the shown page runs its animation.

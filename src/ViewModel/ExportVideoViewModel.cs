@@ -44,7 +44,7 @@ namespace Timelapse2.ViewModel
 				// after construction, when the size setter skipped the calculation.
 				Messenger.Default.Register<InitExportVideoMessage>(this, m =>
 				{
-					RecalculatedFileSize();
+					RecalculateFileSize();
 					Mode = ExportVideoMode.Details;
 				});
 
@@ -94,7 +94,7 @@ namespace Timelapse2.ViewModel
 		/// Estimates 0.7 to 0.9 bytes per pixel per frame. Example: 240x180 with 100 photos is
 		/// 4,320,000 bytes, shown as "3.0Mb to 3.7Mb".
 		/// </summary>
-		private void RecalculatedFileSize()
+		private void RecalculateFileSize()
 		{
 			// SelectedSize is set in the constructor before any project exists, so this guard is
 			// what lets construction succeed.
@@ -104,9 +104,8 @@ namespace Timelapse2.ViewModel
 			}
 
 			var unitSize = SelectedSize.Height * SelectedSize.Width;
-			var originalUnitSize = unitSize;
 
-			var projectSize = originalUnitSize * Project.PhotosCount;
+			var projectSize = unitSize * Project.PhotosCount;
 
 			var minSize = projectSize * 0.7 / 1024 / 1024;
 			var maxSize = projectSize * 0.9 / 1024 / 1024;
@@ -117,7 +116,7 @@ namespace Timelapse2.ViewModel
 		public List<ExportVideoSize> AvailableSizes
 		{
 			get { return _availableSizes; }
-			set { if (_availableSizes != value) { _availableSizes = value; RaisePropertyChanged("AvailableSizes"); }}
+			set { if (_availableSizes != value) { _availableSizes = value; RaisePropertyChanged(AvailableSizesPropertyName); }}
 		}
 
 		public ExportVideoSize SelectedSize
@@ -125,7 +124,7 @@ namespace Timelapse2.ViewModel
 			get { return _selectedSize; }
 			// The estimate is recomputed before the change is raised, so EstimatedFileSize is
 			// already current when SelectedSize bindings update.
-			set { if (_selectedSize != value) { _selectedSize = value; RecalculatedFileSize(); RaisePropertyChanged("SelectedSize"); }}
+			set { if (_selectedSize != value) { _selectedSize = value; RecalculateFileSize(); RaisePropertyChanged(SelectedSizePropertyName); }}
 		}
 
 		public ExportVideoMode Mode
@@ -399,7 +398,7 @@ namespace Timelapse2.ViewModel
 			Project.ExportedGif = filename;
 			// The size is read before Flush and Dispose, so it is in megabytes and reflects only
 			// what the stream reports at that moment.
-			Project.ExportedGifSize = gifStream.Length / (float) 1024 / (float) 1024;
+			Project.ExportedGifSize = gifStream.Length / 1024f / 1024f;
 			Project.ExportedGifCreated = DateTime.Now;
 			Locator.Service.SubmitChanges();
 

@@ -300,8 +300,8 @@ namespace Timelapse2.ViewModel
             if (previousFocusPoint != EmptyPoint && camera.IsFocusAtPointSupported)
             {
                 FocusBracketMargin = new Thickness(previousFocusPoint.X + focusXcorrection, previousFocusPoint.Y + focusYcorrection, 0, 0);
-                var focusPointXInVideoFrame = (previousFocusPoint.X) / (640);
-                var focusPointYInVideoFrame = (previousFocusPoint.Y) / (480);
+                var focusPointXInVideoFrame = previousFocusPoint.X / 640;
+                var focusPointYInVideoFrame = previousFocusPoint.Y / 480;
                 // Points outside the frame fall back to the centre on that axis.
                 if (focusPointXInVideoFrame < 0 || focusPointXInVideoFrame > 1)
                     focusPointXInVideoFrame = 0.5;
@@ -491,7 +491,6 @@ namespace Timelapse2.ViewModel
 
         private void SetCameraResolution()
         {
-            var availableResoulutions = camera.AvailableResolutions;
             // The resolution comes straight from settings. Photo sizes in SavePhoto read the same
             // setting, so both must agree.
             camera.Resolution = Locator.Settings.Resolution;
@@ -517,7 +516,7 @@ namespace Timelapse2.ViewModel
         {
             // One focus-completed handler serves both uses. CameraFocusAction selects whether
             // focus starts the timers or takes the shot.
-            Deployment.Current.Dispatcher.BeginInvoke((() => CameraFocusAction.Invoke()));
+            Deployment.Current.Dispatcher.BeginInvoke(() => CameraFocusAction.Invoke());
         }
 
         private void CameraImageAvailable(object sender, ContentReadyEventArgs e)

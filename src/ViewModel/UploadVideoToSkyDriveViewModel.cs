@@ -302,7 +302,7 @@ namespace Timelapse2.ViewModel
                         {
                             Mode = UploadToSkyDriveMode.Confirmation;
                             // The mode changes before the link is set.
-                            UploadedUri = new Uri(shortLink as string, UriKind.Absolute);
+                            UploadedUri = new Uri(shortLink, UriKind.Absolute);
 
                             ProgressIndicator(false, "");
                         },
