@@ -260,10 +260,10 @@ namespace Timelapse2.ViewModel
 
             // The share link carries the blob name and the GIF size to one decimal, e.g. size 1.25
             // formats as "1.3".
-            string msg = "http://share.example/timelapsepro/?f=" + filename + "&s=" + string.Format("{0:0.0}", Project.ExportedGifSize);
+            string longLink = "http://share.example/timelapsepro/?f=" + filename + "&s=" + string.Format("{0:0.0}", Project.ExportedGifSize);
 
             BitlyShortener shortener = new BitlyShortener();
-            shortener.ShortenLink(msg, Shortened, Failed);
+            shortener.ShortenLink(longLink, Shortened, Failed);
         }
 
         /// <summary>
